@@ -1,0 +1,8 @@
+namespace AgentPacker
+{
+    public interface IAgentGene
+    {
+        string Name { get; }
+        void Execute(AgentSolverContext context, AgentInstance agent);
+    }
+}
