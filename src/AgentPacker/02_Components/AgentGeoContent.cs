@@ -10,7 +10,7 @@ namespace AgentPacker
     /// Agent-level geometry content.
     /// Represents a tagged transformable geometry group.
     /// </summary>
-    public class AgentGeoContent
+    public partial class AgentGeoContent
         : GH_GeometricGoo<List<AgentGeoItem>>
         , IGH_PreviewData
     {

@@ -296,6 +296,54 @@ namespace AgentPacker
             return false;
         }
 
+        public override bool CastFrom(object source)
+        {
+            if (source == null)
+            {
+                return false;
+            }
+
+            AgentGeoItem item = source as AgentGeoItem;
+            if (item != null)
+            {
+                this.Tag = item.Tag;
+                this.Value = DuplicateGeometryBase(item.Value);
+                this.HasPlane = item.HasPlane;
+                this.PlaneValue = item.PlaneValue;
+                return true;
+            }
+
+            IGH_Goo goo = source as IGH_Goo;
+            if (goo != null)
+            {
+                object script = goo.ScriptVariable();
+                return script != null && !ReferenceEquals(script, source) && this.CastFrom(script);
+            }
+
+            if (source is Plane plane)
+            {
+                this.Value = plane.IsValid ? new Rhino.Geometry.Point(plane.Origin) : null;
+                this.HasPlane = plane.IsValid;
+                this.PlaneValue = plane;
+                return this.HasPlane;
+            }
+
+            if (source is Point3d point)
+            {
+                this.Value = new Rhino.Geometry.Point(point);
+                return true;
+            }
+
+            GeometryBase geometry = source as GeometryBase;
+            if (geometry != null)
+            {
+                this.Value = DuplicateGeometryBase(geometry);
+                return true;
+            }
+
+            return false;
+        }
+
         #endregion
 
         #region Private methods

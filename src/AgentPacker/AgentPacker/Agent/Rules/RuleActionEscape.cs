@@ -170,8 +170,9 @@ namespace AgentPacker
                 if (transformedContent != null)
                     agent.LocalGeoContent = transformedContent;
 
-                if (agent.CurrentPlane.IsValid)
-                    agent.CurrentPlane.Transform(transform);
+                Plane plane = agent.CurrentPlane;
+                if (plane.IsValid && plane.Transform(transform))
+                    agent.CurrentPlane = plane;
 
                 return;
             }
