@@ -1,11 +1,12 @@
-// Plays Grasshopper's part with the AgentPacker plug-in: loads it as Grasshopper does, lists its components,
-// then wires and solves one short definition through the host calls of the Grasshopper stand-in in stubs/.
+// Plays Grasshopper's part with the AgentPacker plug-ins: loads them as Grasshopper does, lists their components,
+// then wires and solves short definitions through the host calls of the Grasshopper stand-in in stubs/.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Grasshopper.Kernel;
+using AgentPacker;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 
@@ -18,7 +19,9 @@ namespace AgentPackerExample
         private static void Main()
         {
             Load("AgentPacker.dll");
+            Load("AgentPacker.UI.dll");
             SolveEscape();
+            SolveDeployment();
         }
 
         // As Grasshopper does: the assembly's GH_AssemblyInfo, then every public component in it.
@@ -76,6 +79,52 @@ namespace AgentPackerExample
             }
         }
 
+        // A recipe definition and a Define Agent definition carrying a plane item, created on two volumes below the
+        // StayBetween plane, moved towards it by ApplyTransform, then iterated until the goal planes lie in their region.
+        private static void SolveDeployment()
+        {
+            Console.WriteLine();
+            Console.WriteLine("Solving: AgentDefinitionRecipe and Define Agent -> CreateAgents -> ApplyTransform -> Iterate");
+            List<GH_Component> order = new List<GH_Component>();
+            object[] volumes = { new Plane(new Point3d(0, 0, -3), Vector3d.XAxis, Vector3d.YAxis), new Plane(new Point3d(10, 0, -3), Vector3d.XAxis, Vector3d.YAxis) };
+
+            GH_Component recipe = Place(order, "AgentDefinitionRecipe", "[Start]\n[each 2] [Mutating]\n  ACTION_TRANSFORM {Translation=0,1,0}", "Recipe");
+            GH_Component planeItem = Place(order, "Define Geo Item", "basePlane", volumes[1]);
+            GH_Component content = Place(order, "Define Geo Content");
+            content.Params.Input[0].AddSource(planeItem.Params.Output[0]);
+            GH_Component definition = Place(order, "Define Agent", "Deployed");
+            definition.Params.Input[1].AddSource(content.Params.Output[0]);
+
+            GH_Component create = Place(order, "CreateAgents", volumes, null, new object[] { 2, 2 });
+            create.Params.Input[1].AddSource(recipe.Params.Output[0]);
+            create.Params.Input[1].AddSource(definition.Params.Output[0]);
+            SolveAndPrintAgents(order);
+
+            GH_Component apply = Place(order, "ApplyTransform", null, Plane.WorldXY, null, null, null, 50);
+            apply.Params.Input[0].AddSource(create.Params.Output[0]);
+            SolveAndPrintAgents(order);
+
+            GH_Component iterate = Place(order, "Iterate", volumes, null, null, null, Plane.WorldXY);
+            iterate.Params.Input[1].AddSource(apply.Params.Output[0]);
+            SolveAndPrintAgents(order);
+        }
+
+        // Solves the components placed so far, then prints the plane items of the agents the last one put out.
+        private static void SolveAndPrintAgents(List<GH_Component> order)
+        {
+            GH_Component last = order[order.Count - 1];
+            Solve(order);
+            order.Clear();
+
+            Console.WriteLine("  after " + last.Name + ":");
+            foreach (IGH_Goo goo in last.Params.Output[0].VolatileData.AllData(true))
+            {
+                AgentInstance agent = (AgentInstance)goo.ScriptVariable();
+                List<AgentGeoItem> planes = agent.LocalGeoContent.Items.Where(item => item.HasPlane).ToList();
+                Console.WriteLine("    " + agent.Definition.AgentName + ": plane items at " + (planes.Count == 0 ? "none" : string.Join("; ", planes.Select(item => item.PlaneValue.Origin))));
+            }
+        }
+
         // One Define Agent fed by a "body" curve and a "basePlane" plane through Define Geo Item and Define Geo Content.
         private static GH_Component Agent(List<GH_Component> order, string name, Curve body, GH_Component dna)
         {
@@ -97,7 +146,7 @@ namespace AgentPackerExample
             for (int i = 0; i < inputs.Length; i++)
             {
                 if (inputs[i] != null)
-                    component.Params.Input[i].SetPersistentData(inputs[i]);
+                    component.Params.Input[i].SetPersistentData(inputs[i] as object[] ?? new[] { inputs[i] });
             }
             order.Add(component);
             return component;

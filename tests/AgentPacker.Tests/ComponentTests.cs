@@ -147,12 +147,13 @@ namespace AgentPacker.Tests
         }
 
         [Fact]
-        public void ComponentIconsLoadFromTheResources()
+        public void ComponentIconsLoadFromTheResourcesOfBothPlugIns()
         {
             System.Drawing.Bitmap icon = new GHCruleKill().Icon_24x24;
 
             Assert.Equal(24, icon.Width);
             Assert.Equal(24, new GHCIterationSolver().Icon_24x24.Height);
+            Assert.Equal(24, new AgentPacker.UI.IterateComponent().Icon_24x24.Width);
         }
     }
 

@@ -37,6 +37,8 @@ namespace AgentPacker.Tests
 
         public static AgentGeoItem Item(string tag, double x, double y = 0, double z = 0) => new AgentGeoItem(tag, new Point(new Point3d(x, y, z)));
 
+        public static Plane PlaneAt(double z, double x = 0) => new Plane(new Point3d(x, 0, z), Vector3d.XAxis, Vector3d.YAxis);
+
         public static AgentGeoContent Content(params AgentGeoItem[] items) => new AgentGeoContent(items);
 
         public static AgentGeneInstruction Rule<T>(params object[] inputs) where T : GH_Component, new() => (AgentGeneInstruction)Solve(new T(), inputs).Data()[0].ScriptVariable();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 
 namespace AgentPacker
 {
@@ -40,6 +41,15 @@ namespace AgentPacker
             get { return _dna; }
         }
 
+        /// <summary>
+        /// Debug display settings of a recipe definition.
+        /// </summary>
+        public Color DebugColour { get; private set; }
+
+        public double DebugWeight { get; private set; }
+
+        public bool IsPlayable { get; private set; }
+
         public AgentDefinition()
         {
             AgentName = string.Empty;
@@ -79,6 +89,25 @@ namespace AgentPacker
             _dna = dna != null
                 ? new List<AgentGeneInstruction>(dna)
                 : new List<AgentGeneInstruction>();
+        }
+
+        /// <summary>
+        /// Builds the DNA from an Agent DNA recipe, one instruction per line.
+        /// </summary>
+        public AgentDefinition(
+            string recipe,
+            string agentName,
+            Color debugColour,
+            double debugWeight,
+            bool isPlayable)
+        {
+            AgentName = agentName ?? string.Empty;
+            GeoContent = null;
+            DebugColour = debugColour;
+            DebugWeight = debugWeight;
+            IsPlayable = isPlayable;
+
+            _dna = AgentRecipeParser.Parse(recipe);
         }
 
         public void SetGeoContent(AgentGeoContent geoContent)

@@ -196,7 +196,7 @@ namespace AgentPacker.UI
                 DirectionalVolume volume = volumes[i];
                 AgentDefinitionGoo definitionGoo = definitionGoos[i % definitionGoos.Count];
                 AgentDefinition sourceDefinition = definitionGoo.Value;
-                AgentDefinition definition = sourceDefinition.Duplicate();
+                AgentDefinition definition = sourceDefinition.Clone();
                 int count = stackingValues[i];
                 bool isActive = GetValueByPatternOrDefault(activeFlags, i, true);
 
@@ -210,9 +210,9 @@ namespace AgentPacker.UI
 
                 for (int n = 0; n < count; n++)
                 {
-                    AgentGeoContent localContent = sourceDefinition.CarryGeo == null
+                    AgentGeoContent localContent = sourceDefinition.GeoContent == null
                         ? new AgentGeoContent()
-                        : new AgentGeoContent(new[] { sourceDefinition.CarryGeo.Clone() });
+                        : sourceDefinition.GeoContent.Clone();
 
                     AgentInstance agent = new AgentInstance(
                         definition,
@@ -434,11 +434,11 @@ namespace AgentPacker.UI
             bool enableScalePlane = false;
             int compressLimit = 100;
 
-            da.GetDataList(2, bankPlanesAList);
-            da.GetDataList(3, bankPlanesBList);
-            da.GetData(4, ref enableSegScale);
-            da.GetData(5, ref enableScalePlane);
-            da.GetData(6, ref compressLimit);
+            da.GetDataList(4, bankPlanesAList);
+            da.GetDataList(5, bankPlanesBList);
+            da.GetData(6, ref enableSegScale);
+            da.GetData(7, ref enableScalePlane);
+            da.GetData(8, ref compressLimit);
 
             this.goal = new List<PlaneGoal>();
 
@@ -482,13 +482,14 @@ namespace AgentPacker.UI
             AgentSolver solver = new AgentSolver();
             List<AgentPacker.AgentInstance> population = new List<AgentInstance>() { this._agent };
 
-            int totalIterCount = Rhino.RhinoMath.Clamp(this.GetPositiveIntInput(1), 1, 1000);
-            int subIterCount = Rhino.RhinoMath.Clamp(this.GetPositiveIntInput(2), 1, 1000);
+            int totalIterCount = Rhino.RhinoMath.Clamp(this.GetPositiveIntInput(2), 1, 1000);
+            int subIterCount = Rhino.RhinoMath.Clamp(this.GetPositiveIntInput(3), 1, 1000);
 
             for (int gen = 1; gen <= totalIterCount; gen++)
             {
                 population = solver.Step(population, new AgentSolverSettings()
                 {
+                    Tick = gen - 1,
                     SubIterations = subIterCount
                 });
 

@@ -122,6 +122,16 @@ namespace AgentPacker.UI
 
         #endregion
 
+        #region Parameters
+
+        public static readonly Guid DirectionalVolumeParameter =
+            new Guid("AB00C001-0000-4000-8000-000000000001");
+
+        public static readonly Guid AgentInstanceParameter =
+            new Guid("AB00C002-0000-4000-8000-000000000001");
+
+        #endregion
+
         #region Visualize
 
         public static readonly Guid VisualizeMeshComponent =
