@@ -290,7 +290,7 @@ namespace AgentPacker
                     debugLog.AppendLine("  Gene " + index.ToString() + ": " + gene.Key);
                 }
 
-                if (!AgentTriggerConditionEvaluator.ShouldRun(gene.GetTriggerCondition(), context.Tick))
+                if (!gene.GetRequiresSubIteration() && !AgentTriggerConditionEvaluator.ShouldRun(gene.GetTriggerCondition(), context.Tick))
                 {
                     index++;
                     continue;
