@@ -77,6 +77,15 @@ namespace AgentPacker.Tests
         }
 
         [Fact]
+        public void SolveRunsIterationCountTicksOnThePopulationTheLastOneLeft()
+        {
+            AgentGeneInstruction move = Rule<GHCruleTransform>(null, null, Transform.Translation(new Vector3d(1, 0, 0)));
+            List<AgentInstance> population = new AgentSolver().Solve(new[] { Agent(Content(Item("body", 0)), move) }, 3, 1);
+
+            Assert.Equal("3,0,0", Assert.Single(population).Location("body").ToString());
+        }
+
+        [Fact]
         public void InactiveAgentsAndAgentsWithoutDefinitionAreSkippedButKept()
         {
             AgentGeneInstruction move = Rule<GHCruleTransform>(null, null, Transform.Translation(new Vector3d(1, 0, 0)));

@@ -60,6 +60,17 @@ namespace AgentPacker.Tests
         }
 
         [Fact]
+        public void ApplyTransformReadsTheStayBetweenPlaneOfAWiredGeoItem()
+        {
+            GHCdefineGeoItem stay = Solve(new GHCdefineGeoItem(), "stay", PlaneAt(5));
+            AgentInstance agent = new AgentInstance(null, PlaneAt(-4), Content(new AgentGeoItem("basePlane", PlaneAt(-4))));
+            ApplyTransformComponent c = Solve(new ApplyTransformComponent(), agent, stay.Out(), null, false, null, 100);
+
+            Assert.Equal("0,0,5", Assert.Single(c.Values<AgentInstance>()).LocalGeoContent.GetByTag("basePlane")[0].PlaneValue.Origin.ToString());
+            Assert.Empty(c.Messages(GH_RuntimeMessageLevel.Warning));
+        }
+
+        [Fact]
         public void IterateStopsOnceTheGoalsLieInTheirRegionCountingTicksFromZero()
         {
             AgentDefinition definition = new AgentDefinition("[Start]\n[from 1 until 5] [Mutating]\n  ACTION_TRANSFORM {Translation=1,0,0} (TargetTag=body)", "A", Color.White, 30, false);

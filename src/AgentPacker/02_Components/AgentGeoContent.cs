@@ -247,7 +247,7 @@ namespace AgentPacker
             return Value;
         }
 
-        public virtual bool CastTo<Q>(ref Q target)
+        public override bool CastTo<Q>(ref Q target)
         {
             if (typeof(Q).IsAssignableFrom(typeof(AgentGeoContent)))
             {

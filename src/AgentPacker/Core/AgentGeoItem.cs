@@ -258,7 +258,7 @@ namespace AgentPacker
             return this.HasPlane ? (object)this.PlaneValue : (object)this.Value;
         }
 
-        public virtual bool CastTo<Q>(ref Q target)
+        public override bool CastTo<Q>(ref Q target)
         {
             if (typeof(Q).IsAssignableFrom(typeof(AgentGeoItem)))
             {

@@ -147,7 +147,14 @@ namespace AgentPacker
                 ContextGeoSets = contextSets
             };
 
-            return this.Solve((IEnumerable<AgentInstance>)population, settings).Population;
+            List<AgentInstance> result = population.ToList();
+            for (int tick = 0; tick < Math.Max(1, iterationCount); tick++)
+            {
+                settings.Tick = tick;
+                result = this.Solve(result, settings).Population;
+            }
+
+            return result;
         }
 
         #endregion
