@@ -55,6 +55,9 @@ namespace AgentPacker
 
             geoContent = goo as AgentGeoContent;
 
+            if (geoContent == null && goo is GH_ObjectWrapper wrapper)
+                geoContent = wrapper.Value as AgentGeoContent;
+
             if (geoContent == null)
             {
                 AddRuntimeMessage(

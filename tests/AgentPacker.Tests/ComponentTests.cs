@@ -221,6 +221,7 @@ namespace AgentPacker.Tests
 
             Assert.Equal("walls", set.Key);
             Assert.Equal(2, set.Content.Count);
+            Assert.Equal(2, Solve(new GHCdefineContextGeoSet(), "walls", new GH_ObjectWrapper(Content(Item("a", 0), Item("b", 1)))).Values<AgentContextGeoSet>()[0].Content.Count);
         }
 
         [Fact]
@@ -247,6 +248,7 @@ namespace AgentPacker.Tests
             Assert.Equal(new[] { "a", "b" }, agents.Select(a => a.Definition.AgentName));
             Near(new Point3d(0, 1, 0), agents[0].Location("body"), 1e-6);
             Near(new Point3d(3, -1, 0), agents[1].Location("body"), 1e-6);
+            Near(new Point3d(0, 1, 0), Solve(new GHCIterationSolver(), definitions, 3, 2, 2, walls.Out()).Values<AgentInstance>()[0].Location("body"), 1e-6);
             Assert.Equal("Input does not contain any valid AgentDefinition objects.", Assert.Single(Solve(new GHCIterationSolver(), "text").Messages(GH_RuntimeMessageLevel.Error)));
         }
 

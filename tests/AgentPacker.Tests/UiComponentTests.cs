@@ -32,7 +32,7 @@ namespace AgentPacker.Tests
         [Fact]
         public void CreateAgentsStacksAgentsOnTheMatchedVolumes()
         {
-            AgentDefinitionGoo recipe = new AgentDefinitionGoo(new AgentDefinition("[Start]", "Recipe", Color.White, 30, false));
+            AgentDefinitionGoo recipe = new AgentDefinitionGoo(new AgentDefinition("[Start]", "Recipe", Color.White, 30, true));
             GH_ObjectWrapper core = new GH_ObjectWrapper(new AgentDefinition("Core", Content(new AgentGeoItem("basePlane", PlaneAt(-2))), null));
             CreateAgentsComponent c = Solve(new CreateAgentsComponent(), new object[] { PlaneAt(-1), PlaneAt(-2), PlaneAt(-3) }, new object[] { recipe, core }, new object[] { 2, 1 }, new object[] { true, false });
 
@@ -40,6 +40,7 @@ namespace AgentPacker.Tests
             Assert.Equal(new[] { "Recipe", "Recipe", "Core" }, agents.Select(a => a.Definition.AgentName));
             Assert.Equal(new[] { -1.0, -1, -2 }, agents.Select(a => a.CurrentPlane.Origin.Z));
             Assert.Equal(new[] { true, true, false }, agents.Select(a => a.IsActive));
+            Assert.Equal(new[] { true, true, false }, agents.Select(a => a.Definition.IsPlayable && a.Definition.DebugWeight == 30 && a.Definition.DebugColour == Color.White));
             Assert.Equal(new[] { 0, 0, 1 }, agents.Select(a => a.LocalGeoContent.Count));
             Assert.Equal("Inputs 'DirectionalVolume' (3) and 'Stacking' (2) differ in length; only the first 2 are matched.", Assert.Single(c.Messages(GH_RuntimeMessageLevel.Warning)));
         }

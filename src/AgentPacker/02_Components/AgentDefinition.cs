@@ -150,7 +150,12 @@ namespace AgentPacker
             return new AgentDefinition(
                 AgentName,
                 GeoContent,
-                _dna);
+                _dna)
+            {
+                DebugColour = DebugColour,
+                DebugWeight = DebugWeight,
+                IsPlayable = IsPlayable
+            };
         }
 
         private static AgentGeoContent DuplicateGeoContent(AgentGeoContent source)

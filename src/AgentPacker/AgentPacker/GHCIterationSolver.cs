@@ -118,7 +118,7 @@ namespace AgentPacker
 
             for (int step = 0; step < iterations; step++)
             {
-                if (population.Count >= maxAgents)
+                if (population.Count > maxAgents)
                     break;
 
                 settings.Tick = step;
