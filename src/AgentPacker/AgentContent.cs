@@ -10,13 +10,10 @@ namespace AgentPacker
     /// </summary>
     public class AgentContent : GH_Goo<Dictionary<string, List<IGH_Goo>>>
     {
-        // 1. Parameterless Constructor
         public AgentContent() : base(new Dictionary<string, List<IGH_Goo>>(StringComparer.Ordinal)) { }
 
-        // 2. Parameter-Taking Constructor
         public AgentContent(Dictionary<string, List<IGH_Goo>> dict) : base(dict ?? new Dictionary<string, List<IGH_Goo>>(StringComparer.Ordinal)) { }
 
-        // 3. IsValid override
         public override bool IsValid
         {
             get
@@ -25,7 +22,6 @@ namespace AgentPacker
             }
         }
 
-        // 4. TypeName override
         public override string TypeName
         {
             get
@@ -34,7 +30,6 @@ namespace AgentPacker
             }
         }
 
-        // 5. TypeDescription override
         public override string TypeDescription
         {
             get
@@ -43,7 +38,6 @@ namespace AgentPacker
             }
         }
 
-        // 6. Duplicate override
         public override IGH_Goo Duplicate()
         {
             Dictionary<string, List<IGH_Goo>> dup = new Dictionary<string, List<IGH_Goo>>(StringComparer.Ordinal);
@@ -59,15 +53,14 @@ namespace AgentPacker
                     {
                         if (item != null)
                         {
-                            IGH_Goo validItem = item;
                             try
                             {
-                                IGH_Goo cloned = validItem.Duplicate();
-                                dupList.Add(cloned ?? validItem);
+                                IGH_Goo cloned = item.Duplicate();
+                                dupList.Add(cloned ?? item);
                             }
                             catch
                             {
-                                dupList.Add(validItem);
+                                dupList.Add(item);
                             }
                         }
                         else
@@ -81,21 +74,18 @@ namespace AgentPacker
             return new AgentContent(dup);
         }
 
-        // 7. ToString override
         public override string ToString()
         {
             int count = Value != null ? Value.Count : 0;
             return string.Format("Data Dictionary ({0} keys)", count);
         }
 
-        // 8. CastTo override
         public override bool CastTo<Q>(ref Q target)
         {
             target = default(Q);
             return false;
         }
 
-        // 9. CastFrom override
         public override bool CastFrom(object source)
         {
             return false;
