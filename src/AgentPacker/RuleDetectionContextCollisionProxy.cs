@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Grasshopper.Kernel.Types;
+using Rhino;
 using Rhino.Geometry;
 
 namespace AgentPacker
@@ -28,9 +29,9 @@ namespace AgentPacker
         private const int CurveSampleSegmentCount = 24;
         private const int CollisionModeProxyPoint = 0;
         private const int CollisionModeSolidBrep = 1;
-        private const double ToleranceUnitsAbsolute = 2.3283064365386963e-10;
-        private const double MinimumComputedClearance = 1.490116119385e-08;
-        private const double PointInsideTolerance = 1.490116119385e-08;
+        private const double ZeroTolerance = RhinoMath.ZeroTolerance;
+        private const double MinimumComputedClearance = RhinoMath.SqrtEpsilon;
+        private const double PointInsideTolerance = RhinoMath.SqrtEpsilon;
 
         public static void Execute(AgentInstance agent, AgentGeneInstruction gene, AgentSolverContext context)
         {
@@ -99,7 +100,7 @@ namespace AgentPacker
                         continue;
                     }
 
-                    if (distance > clearance + ToleranceUnitsAbsolute)
+                    if (distance > clearance + ZeroTolerance)
                         continue;
 
                     Vector3d escapeVector = ComputeEscapeVector(
@@ -110,7 +111,7 @@ namespace AgentPacker
                         distance,
                         clearance);
 
-                    if (!escapeVector.IsValid || escapeVector.Length <= ToleranceUnitsAbsolute)
+                    if (!escapeVector.IsValid || escapeVector.Length <= ZeroTolerance)
                         continue;
 
                     candidates.Add(new AgentCollisionEscapeCandidate
@@ -194,7 +195,7 @@ namespace AgentPacker
 
             Vector3d outwardVector = boundaryPoint - targetPoint;
 
-            if (!outwardVector.IsValid || outwardVector.Length <= ToleranceUnitsAbsolute)
+            if (!outwardVector.IsValid || outwardVector.Length <= ZeroTolerance)
             {
                 if (TryGetCollisionBoundingBox(targetItem, out BoundingBox targetBox) &&
                     TryGetCollisionBoundingBox(contextItem, out BoundingBox contextBox))
@@ -203,7 +204,7 @@ namespace AgentPacker
                 }
             }
 
-            if (!outwardVector.IsValid || outwardVector.Length <= ToleranceUnitsAbsolute)
+            if (!outwardVector.IsValid || outwardVector.Length <= ZeroTolerance)
                 outwardVector = Vector3d.XAxis;
 
             outwardVector.Unitize();
@@ -485,7 +486,7 @@ namespace AgentPacker
         {
             Vector3d outward = targetPoint - contextPoint;
 
-            if (!outward.IsValid || outward.Length <= ToleranceUnitsAbsolute)
+            if (!outward.IsValid || outward.Length <= ZeroTolerance)
             {
                 if (TryGetCollisionBoundingBox(targetItem, out BoundingBox targetBox) &&
                     TryGetCollisionBoundingBox(contextItem, out BoundingBox contextBox))
@@ -494,14 +495,14 @@ namespace AgentPacker
                 }
             }
 
-            if (!outward.IsValid || outward.Length <= ToleranceUnitsAbsolute)
+            if (!outward.IsValid || outward.Length <= ZeroTolerance)
                 outward = Vector3d.XAxis;
 
             outward.Unitize();
 
             double missingDistance = clearance - distance;
 
-            if (missingDistance <= ToleranceUnitsAbsolute)
+            if (missingDistance <= ZeroTolerance)
                 missingDistance = MinimumComputedClearance;
 
             return outward * missingDistance;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Rhino;
 using Rhino.Geometry;
 
 namespace AgentPacker
@@ -27,8 +28,8 @@ namespace AgentPacker
     public static class RuleDetectionCollisionProxy
     {
         private const string BlackboardEscapeCandidates = "CollisionEscapeCandidates";
-        private const double ZeroTolerance = 2.3283064365386963e-10;
-        private const double MinimumPenetration = 1.490116119385e-08;
+        private const double ZeroTolerance = RhinoMath.ZeroTolerance;
+        private const double MinimumPenetration = RhinoMath.SqrtEpsilon;
 
         public static void Execute(
             AgentInstance agent,
