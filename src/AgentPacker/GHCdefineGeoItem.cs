@@ -58,7 +58,7 @@ namespace AgentPacker
             {
                 AgentGeoItem item = new AgentGeoItem();
 
-                if (!((GH_Goo<Rhino.Geometry.GeometryBase>)item).CastFrom(geometryInputs[i]))
+                if (!item.CastFrom(geometryInputs[i]))
                 {
                     AddRuntimeMessage(
                         GH_RuntimeMessageLevel.Warning,

@@ -48,9 +48,8 @@ namespace AgentPacker
 
                 for (int i = 0; i < spawnCount; i++)
                 {
-                    int transformIndex = i;
-                    var childTransform = transformIndex < childTransforms.Count
-                        ? childTransforms[transformIndex]
+                    var childTransform = i < childTransforms.Count
+                        ? childTransforms[i]
                         : Transform.Identity;
 
                     var child = agent.Duplicate();

@@ -255,7 +255,7 @@ namespace AgentPacker
 
         public override object ScriptVariable()
         {
-            return this.HasPlane ? (object)this.PlaneValue : (object)this.Value;
+            return this.HasPlane ? (object)this.PlaneValue : this.Value;
         }
 
         public override bool CastTo<Q>(ref Q target)
