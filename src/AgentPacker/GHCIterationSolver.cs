@@ -50,14 +50,14 @@ namespace AgentPacker
                 1
             );
 
-            int contextingParam = pManager.AddGenericParameter(
+            int contextParam = pManager.AddGenericParameter(
                 "Context Geo Sets",
                 "C",
                 "Optional named static context geometry sets used by context collision rules.",
                 GH_ParamAccess.list
             );
 
-            pManager[contextingParam].Optional = true;
+            pManager[contextParam].Optional = true;
         }
 
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)

@@ -103,12 +103,12 @@ namespace AgentPacker
             if (side != GH_ParameterSide.Input)
                 return null;
 
-            Param_GenericObject curve = new Param_GenericObject();
-            curve.Name = "Gene";
-            curve.NickName = "G";
-            curve.Description = "Gene instruction.";
-            curve.Access = GH_ParamAccess.item;
-            return curve;
+            Param_GenericObject param = new Param_GenericObject();
+            param.Name = "Gene";
+            param.NickName = "G";
+            param.Description = "Gene instruction.";
+            param.Access = GH_ParamAccess.item;
+            return param;
         }
 
         public bool DestroyParameter(GH_ParameterSide side, int index)

@@ -116,10 +116,10 @@ namespace AgentPacker
             if (!basePlane.IsValid)
                 basePlane = Plane.WorldXY;
 
-            var localToPlane = Transform.PlaneToPlane(basePlane, Plane.WorldXY);
-            var planeToLocal = Transform.PlaneToPlane(Plane.WorldXY, basePlane);
+            var planeToLocal = Transform.PlaneToPlane(basePlane, Plane.WorldXY);
+            var localToPlane = Transform.PlaneToPlane(Plane.WorldXY, basePlane);
 
-            return planeToLocal * localTransform * localToPlane;
+            return localToPlane * localTransform * planeToLocal;
         }
 
         private static Transform BuildTransformFromPlane(
