@@ -33,7 +33,7 @@ namespace AgentPacker.UI
         #region Fields
 
         private AgentInstance _agent;
-        private List<PlaneGoal> goal;
+        private List<PlaneGoal> goals;
 
         #endregion
 
@@ -62,7 +62,7 @@ namespace AgentPacker.UI
         #region Fields
 
         private AgentInstance _agent;
-        private List<PlaneGoal> goal;
+        private List<PlaneGoal> goals;
         private List<AgentInstance> _previousPopulation;
 
         #endregion

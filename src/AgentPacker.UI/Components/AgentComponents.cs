@@ -54,21 +54,21 @@ namespace AgentPacker.UI
 
         protected override void SolveInstance(IGH_DataAccess da)
         {
-            string r = "";
-            string n = "Agent";
-            System.Drawing.Color dc = System.Drawing.Color.White;
-            double dw = 30.0;
+            string recipe = "";
+            string agentName = "Agent";
+            System.Drawing.Color debugColour = System.Drawing.Color.White;
+            double debugWeight = 30.0;
             bool isPlayable = false;
 
-            if (!da.GetData(0, ref r)) return;
-            da.GetData(1, ref n);
-            da.GetData(2, ref dc);
-            da.GetData(3, ref dw);
+            if (!da.GetData(0, ref recipe)) return;
+            da.GetData(1, ref agentName);
+            da.GetData(2, ref debugColour);
+            da.GetData(3, ref debugWeight);
             da.GetData(4, ref isPlayable);
 
             try
             {
-                da.SetData(0, new AgentDefinitionGoo(new AgentDefinition(r, n, dc, dw, isPlayable)));
+                da.SetData(0, new AgentDefinitionGoo(new AgentDefinition(recipe, agentName, debugColour, debugWeight, isPlayable)));
             }
             catch (Exception ex)
             {
@@ -294,17 +294,17 @@ namespace AgentPacker.UI
             da.GetData(4, ref enableScalePlane);
             da.GetData(5, ref compressLimit);
 
-            this.goal = new List<PlaneGoal>() { 
+            this.goals = new List<PlaneGoal>() { 
                 new PlaneGoal(this._agent.CurrentPlane, 
                               bankPlanesAList.Count <= 0 ? Plane.WorldXY : bankPlanesAList[0], 
                               bankPlanesBList.Count <= 0 ? Plane.WorldXY : bankPlanesBList[0],
                               enableScalePlane,
                               new List<AgentGeoItem>())};
 
-            double ratio = PlaneGoal.Transform(this.goal, compressLimit);
-            double volumeContentRatio = PlaneGoal.ComputeContentRatio(_agent, ratio, this.goal);
+            double ratio = PlaneGoal.Transform(this.goals, compressLimit);
+            double volumeContentRatio = PlaneGoal.ComputeContentRatio(_agent, ratio, this.goals);
 
-            AgentGeoContent updatedContent = this._agent.ResolveContentForDeployment(this.goal, enableSegScale);
+            AgentGeoContent updatedContent = this._agent.ResolveContentForDeployment(this.goals, enableSegScale);
 
             if (updatedContent != null)
                 this._agent.LocalGeoContent = updatedContent;
@@ -440,7 +440,7 @@ namespace AgentPacker.UI
             da.GetData(7, ref enableScalePlane);
             da.GetData(8, ref compressLimit);
 
-            this.goal = new List<PlaneGoal>();
+            this.goals = new List<PlaneGoal>();
 
             for (int i = 0; i < volumes.Count; i++)
             {
@@ -454,14 +454,14 @@ namespace AgentPacker.UI
                     ? bankPlanesBList[i % bankPlanesBList.Count]
                     : Plane.WorldXY;
 
-                this.goal.Add(new PlaneGoal(
+                this.goals.Add(new PlaneGoal(
                     volume.CurrentPlane,
                     startPlane,
                     endPlane,
                     enableSegScale && enableScalePlane));
             }
 
-            int goalCount = CountMatchedInputs(volumes.Count, this.goal.Count, "DirectionalVolume", "PlaneBank");
+            int goalCount = CountMatchedInputs(volumes.Count, this.goals.Count, "DirectionalVolume", "PlaneBank");
 
             if (goalCount <= 0)
             {
@@ -493,7 +493,7 @@ namespace AgentPacker.UI
                     SubIterations = subIterCount
                 });
 
-                if (PlaneGoal.Transform(this.goal, compressLimit) >= 1.0d)
+                if (PlaneGoal.Transform(this.goals, compressLimit) >= 1.0d)
                 {
                     totalIterCount = gen;
                     break;
@@ -501,7 +501,7 @@ namespace AgentPacker.UI
 
                 foreach (var agent in population)
                 {
-                    AgentGeoContent updatedContent = agent.ResolveContentForDeployment(this.goal, enableSegScale);
+                    AgentGeoContent updatedContent = agent.ResolveContentForDeployment(this.goals, enableSegScale);
 
                     if (updatedContent != null && !ReferenceEquals(updatedContent, agent.LocalGeoContent))
                         agent.LocalGeoContent = updatedContent;                
@@ -511,7 +511,7 @@ namespace AgentPacker.UI
             population = population.Where(p => !(p.Blackboard?.ContainsKey("kill_status") == true && (bool)p.Blackboard["kill_status"])).ToList();
 
             this.WritePreviousPopulation(population);
-            this.PresentValidatedPlaneOutput(da, this.goal);
+            this.PresentValidatedPlaneOutput(da, this.goals);
             da.SetDataList(0, population);
         }
 
