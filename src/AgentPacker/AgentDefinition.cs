@@ -27,7 +27,7 @@ namespace AgentPacker
         /// <summary>
         /// Agent-level embedded geometry content.
         /// The actual dodecahedron/sphere/etc template is stored here
-        /// and copied into each AgentInstance.Geometry at SetUp.
+        /// and copied into each AgentInstance.LocalGeoContent at SetUp.
         /// </summary>
         public AgentGeoContent GeoContent { get; private set; }
 
