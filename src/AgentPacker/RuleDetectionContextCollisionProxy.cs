@@ -753,7 +753,7 @@ namespace AgentPacker
             string text = value as string;
             if (!string.IsNullOrWhiteSpace(text))
             {
-                if (double.TryParse(text, out double parsed))
+                if (double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double parsed))
                     return parsed;
             }
 

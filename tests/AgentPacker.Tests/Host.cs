@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
@@ -62,6 +64,15 @@ namespace AgentPacker.Tests
             foreach (int[] quad in quads)
                 mesh.Faces.AddFace(quad[0], quad[1], quad[2], quad[3]);
             return mesh;
+        }
+
+        // Runs the test as on a machine set to the named culture.
+        public static void InCulture(string name, Action test)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(name);
+            try { test(); }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
         }
 
         public static void Near(Point3d expected, Point3d actual, double tolerance = 1e-9) =>

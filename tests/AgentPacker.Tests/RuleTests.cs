@@ -128,6 +128,22 @@ namespace AgentPacker.Tests
             Assert.Equal(false, alone.Blackboard["collision_status"]);
         }
 
+        [Fact]
+        public void ClearanceGivenAsTextIsReadWithADotDecimalOnACommaDecimalMachine()
+        {
+            AgentGeneInstruction detect = Rule<GHCruleDetectCollisionProxy>("body", "body", 0.0, "g");
+            AgentGeneInstruction context = Rule<GHCruleDetectContextCollisionProxy>("body", "walls", "wall", 0.0, 0, "g");
+            detect.SetParameterValue("Clearance", "1.5");
+            context.SetParameterValue("Clearance", "1.5");
+            AgentSolverSettings settings = new AgentSolverSettings { ContextGeoSets = new[] { new AgentContextGeoSet("walls", Content(Context("curve"))) } };
+
+            InCulture("de-DE", () =>
+            {
+                Assert.Equal("-0.5,0,0", Run(settings, Agent(Content(Body("point", 0)), detect), Agent(Content(Body("curve", 1, 1))))[0].Blackboard["escape_vector"].ToString());
+                Assert.Equal("0,0,1", Run(settings, Agent(Content(Item("body", 0, 0, 2.5)), context))[0].Blackboard["escape_vector"].ToString());
+            });
+        }
+
         private static AgentGeoItem Context(string kind)
         {
             Box cube = Cube(-2, -2, -2, 4);
@@ -182,6 +198,22 @@ namespace AgentPacker.Tests
             AgentInstance agent = Run(new AgentSolverSettings(), Agent(Content(Item("body", 0)), Rule<GHCruleDetectCollisionProxy>("body", "body", 2 * Math.Sqrt(3), "g"), escape), Agent(Content(Item("body", 1, 1, 1))))[0];
 
             Assert.Equal(body, agent.Location("body").ToString());
+        }
+
+        [Fact]
+        public void NumbersGivenAsTextAreReadWithADotDecimalOnACommaDecimalMachine()
+        {
+            AgentGeneInstruction escape = Rule<GHCruleActionEscape>("g", null, false, true, false);
+            escape.SetParameterValue("Multiplier", "1.5");
+            IReadOnlyList<AgentGeneInstruction> dna = new AgentDefinition("[Start]\n  ACTION_TRANSFORM (CenterKey=core)", "A", Color.White, 30, false).DNA;
+            dna[0].SetParameterValue("Scale", "1.5");
+            AgentGeoContent content = Content(new AgentGeoItem("core", PlaneAt(0, 10)), Item("body", 11));
+
+            InCulture("de-DE", () =>
+            {
+                Assert.Equal("0,-1.5,0", Run(new AgentSolverSettings(), Agent(Content(Item("body", 0)), Rule<GHCruleDetectCollisionProxy>("body", "body", 2 * Math.Sqrt(3), "g"), escape), Agent(Content(Item("body", 1, 1, 1))))[0].Location("body").ToString());
+                Assert.Equal("11.5,0,0", Run(new AgentSolverSettings(), Agent(content, dna.ToArray()))[0].Location("body").ToString());
+            });
         }
 
         [Theory]
