@@ -135,7 +135,7 @@ namespace AgentPacker
             return text;
         }
 
-        private static bool TryParseNumber(string text, out double number)
+        internal static bool TryParseNumber(string text, out double number)
         {
             return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out number);
         }

@@ -340,7 +340,7 @@ namespace AgentPacker
             if (value is decimal m)
                 return (double)m;
 
-            if (value is string s && double.TryParse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var parsed))
+            if (value is string s && AgentRecipeParser.TryParseNumber(s, out var parsed))
                 return parsed;
 
             try

@@ -753,7 +753,7 @@ namespace AgentPacker
             string text = value as string;
             if (!string.IsNullOrWhiteSpace(text))
             {
-                if (double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double parsed))
+                if (AgentRecipeParser.TryParseNumber(text, out double parsed))
                     return parsed;
             }
 

@@ -72,7 +72,7 @@ namespace AgentPacker.Tests
             CultureInfo culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo(name);
             try { test(); }
-            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         public static void Near(Point3d expected, Point3d actual, double tolerance = 1e-9) =>

@@ -425,7 +425,7 @@ namespace AgentPacker
             if (!string.IsNullOrWhiteSpace(text))
             {
                 double parsed;
-                if (double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out parsed))
+                if (AgentRecipeParser.TryParseNumber(text, out parsed))
                     return parsed;
             }
 
